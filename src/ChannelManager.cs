@@ -1,0 +1,175 @@
+using eBuzz.BaseClassesNStructs;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using eBuzz.Interfaces;
+using System;
+
+namespace eBuzz.Common
+{
+    public class ChannelManager
+    {
+        static ConcurrentDictionary<string, IChannel> channelList = new ConcurrentDictionary<string, IChannel>();
+        static Dictionary<string, ChannelInfo> channelInfoList = new Dictionary<string, ChannelInfo>();
+
+
+        public static Dictionary<int, int> ChannelAddressIndexMap = new Dictionary<int, int>();
+
+        /// <summary>
+        ///  List of all Channels with Info for getting channel properties.
+        /// </summary>
+        public static Dictionary<string, ChannelInfo> ChannelInfoList
+        {
+            get
+            {
+                return channelInfoList;
+            }
+        }
+
+        public static int GetDeliveryAddressIndexForChannel(int channelId)
+        {
+            int index;
+            if (!ChannelAddressIndexMap.TryGetValue(channelId, out index))
+                index = -1;
+            return index;
+        }
+
+        /// <summary>
+        /// Add all channels for messages to be posted
+        /// </summary>
+        /// <param name="channelInfo"></param>
+        public static void AddChannelInstances(ChannelInfo channelInfo)
+        {
+
+            Type t = channelInfo.ChannelType;
+
+            IChannel channel;
+            for (int i = 0; i < channelInfo.NumberOfThreads; i++)
+            {
+                channel = (IChannel)Activator.CreateInstance(t);
+                channelInfo.ChannelName = channelInfo.ChannelName + "_Thread_" + i;
+
+                channel.Initialize(channelInfo);
+                if (channel is IOutboundChannel)
+                {
+                    (channel as IOutboundChannel).LoadChannelFormatter();
+                }
+
+                if (null != channelList && !channelList.ContainsKey(channel.ChannelName))
+                {
+                    channelList.TryAdd(channel.ChannelName, channel);
+                }
+
+            }
+
+        }
+
+        public static void StartChannels()
+        {
+            foreach (IChannel channel in channelList.Values)
+            {
+                try
+                {
+                    if (channel is IOutboundChannel)
+                    {
+                        channel.StartChannel();
+                    }
+                }
+                catch (Exception oError1)
+                {
+                    LogWriter.WriteErrorLog("ChannelManager.cs", "ChannelManager", "StartChannels", oError1.ToString());
+                }
+            }
+            foreach (IChannel channel in channelList.Values)
+            {
+                try
+                {
+                    if (!(channel is IOutboundChannel))
+                    {
+                        channel.StartChannel();
+                    }
+                }
+                catch (Exception oError1)
+                {
+                    LogWriter.WriteErrorLog("ChannelManager.cs", "ChannelManager", "StartChannels", oError1.ToString());
+                }
+            }
+        }
+
+        public static void StopChannels()
+        {
+            foreach (IChannel channel in channelList.Values)
+            {
+                try
+                {
+                    if (!(channel is IOutboundChannel))
+                    {
+                        channel.StopChannel();
+                    }
+                }
+                catch (Exception oError1)
+                {
+                    LogWriter.WriteErrorLog("ChannelManager.cs", "ChannelManager", "StopChannels", oError1.ToString());
+                }
+            }
+            foreach (IChannel channel in channelList.Values)
+            {
+                try
+                {
+                    if (channel is IOutboundChannel)
+                    {
+                        channel.StopChannel();
+                    }
+                }
+                catch (Exception oError1)
+                {
+                    LogWriter.WriteErrorLog("ChannelManager.cs", "ChannelManager", "StopChannels", oError1.ToString());
+                }
+            }
+        }
+        /// <summary>
+        /// Pauses all the channels
+        /// </summary>
+        public static void PauseChannels()
+        {
+            foreach (IChannel channel in channelList.Values)
+            {
+                try
+                {
+                    if (!(channel is IOutboundChannel))
+                    {
+                        channel.PauseChannel();
+                    }
+
+                }
+                catch (Exception oError)
+                {
+                    LogWriter.WriteErrorLog("ChannelManager.cs", "ChannelManager", "PauseChannel", oError.ToString());
+                }
+            }
+        }
+
+        /// <summary>
+        /// Resumes all the channels
+        /// </summary>
+        public static void ResumeChannels()
+        {
+            foreach (IChannel channel in channelList.Values)
+            {
+                try
+                {
+                    if (!(channel is IOutboundChannel))
+                    {
+                        channel.ResumeChannel();
+                    }
+
+                }
+                catch (Exception oError)
+                {
+                    LogWriter.WriteErrorLog("ChannelManager.cs", "ChannelManager", "ResumeChannel", oError.ToString());
+                }
+            }
+        }
+
+
+    }
+}
