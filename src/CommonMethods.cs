@@ -11,6 +11,9 @@ using System.Text.RegularExpressions;
 using FT.AppUtils.Logger;
 using FT.Crypto;
 using System.IO.Compression;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Security;
 namespace eBuzz.Common
 {
     /// <summary>
@@ -36,19 +39,14 @@ namespace eBuzz.Common
 
             //A 64 bit key and IV is required for this provider.
 
-            //Create a DES decryptor from the DESCryptoServiceProvider class
-            ICryptoTransform ictransform = new DESCryptoServiceProvider().CreateDecryptor(bytKey, bytIV);
+            //Create a DES (CBC, PKCS7) decryptor; DESCryptoServiceProvider refuses this key as weak
+            IBufferedCipher ictransform = CipherUtilities.GetCipher("DES/CBC/PKCS7Padding");
+            ictransform.Init(false, new ParametersWithIV(new KeyParameter(bytKey), bytIV));
 
             //Convert the data to decrypt into array of bytes
             byte[] inputEquivalent = Convert.FromBase64String(sDatatoDecrypt);
-            MemoryStream outputStreamDecrypted = new MemoryStream();
-            CryptoStream csDecrypt = new CryptoStream(outputStreamDecrypted, ictransform, CryptoStreamMode.Write);
-            csDecrypt.Write(inputEquivalent, 0, inputEquivalent.Length);
-            //flush the out 
-            csDecrypt.FlushFinalBlock();
-            csDecrypt.Close();
 
-            return System.Text.Encoding.UTF8.GetString(outputStreamDecrypted.ToArray());
+            return System.Text.Encoding.UTF8.GetString(ictransform.DoFinal(inputEquivalent));
         }
 
         /// <summary>
