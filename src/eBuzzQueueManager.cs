@@ -225,11 +225,10 @@ namespace eBuzz.Common
 			string	queueName = QueueName.Trim();
 			IeBuzzQueue retval = null;
 			
-			// An empty name still falls through and registers a queue under the empty-string key,
-			// because retval is overwritten below.
+			// An empty name registers no queue and gives null.
 			if (queueName.Equals(string.Empty))
 			{
-				retval = null;
+				return null;
 			}
 			
 			// Checking and then adding is not atomic. Two threads can each build a queue, and the
