@@ -224,7 +224,7 @@ namespace eBuzz.Common
         {
             ConcurrentDictionary<string, MessageCategoryInfo> retVal = new ConcurrentDictionary<string, MessageCategoryInfo>();
             // Get the folder path of current executable.
-            string folderPath = Assembly.GetExecutingAssembly().Location.Remove(Assembly.GetExecutingAssembly().Location.LastIndexOf("\\"));
+            string folderPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             foreach (DataRow dr in dtMsgCat.Rows)
             {
                 try
@@ -278,7 +278,7 @@ namespace eBuzz.Common
 
                 dtChannelGateways = ds.Tables[0];
 
-                folderPath = Assembly.GetExecutingAssembly().Location.Remove(Assembly.GetExecutingAssembly().Location.LastIndexOf("\\"));
+                folderPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             }
             catch (Exception ex)
             {
@@ -355,6 +355,11 @@ namespace eBuzz.Common
                     if (!channelAlreadyAdded && chInfo.IsActive)
                     {
                         ChannelInfoList.Add(chInfo.ChannelName, chInfo);
+                        // A channel that delivers to users maps to its slot in DeliveryAddresses.
+                        if (dr["nDeliveryAddressIndex"] != DBNull.Value)
+                        {
+                            ChannelManager.ChannelAddressIndexMap[chInfo.ChannelId] = Convert.ToInt32(dr["nDeliveryAddressIndex"]);
+                        }
                     }
                 }
                 catch (Exception ex)
