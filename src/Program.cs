@@ -46,32 +46,15 @@ namespace eBuzz
         }
 
         /// <summary>
-        /// Loads everything from the databases in the order the loads depend on, then creates and
-        /// starts the channels. Returns false when the start failed.
+        /// Loads everything from the databases, then creates and starts the channels. Returns
+        /// false when the start failed.
         /// </summary>
         public static bool Start()
         {
             try
             {
-                NameValueCollection oSettings = ConfigurationManager.AppSettings;
-                DataManager.Initialize(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, oSettings["ConnectionFilePath"]));
-
-                string strLicenseStatus;
-                List<Feature> lstLicenseFeatures = NetNetLicense.ReadLicense(out strLicenseStatus);
-                GenericConfigManager.PopulateConfigParamsFromDB(DataManager.WEBADMIN_CONN_STRING, oSettings["ManagerList"], oSettings["MasterMode"], oSettings["OnlineChannelBatch"], oSettings["OnlineChannelBatchSize"], lstLicenseFeatures, strLicenseStatus, Convert.ToBoolean(oSettings["STMPLogEnabled"]), Convert.ToBoolean(oSettings["DBMessageLogEnabled"]), oSettings["InstantsName"]);
-                DataManager.UpdateStartTimeInDB();
-
-                DataManager.PrepareUserCategory();
-                DataManager.PrepareUserStatus();
-                DataManager.GetProductTypeMaster();
-                DataManager.GetRecoMsgCatFormats();
-                DataManager.GetOdinCategoryMappingFromDB();
-                ExternalDataSrc.Initialize();
-                DataManager.PrepareMsgCatTypes();
-                DataManager.PrepareChannelsAndGateways();
-                DataManager.PrepareManagerList(GenericConfigManager.MULTI_INSTANTS, GenericConfigManager.ASSIGNED_MANAGERS);
-                DataManager.PrepareUserDetails();
-                DataManager.PrepareUserSubscriptions();
+                LoadSettings();
+                LoadData();
 
                 foreach (ChannelInfo channelInfo in ChannelManager.ChannelInfoList.Values)
                 {
@@ -102,6 +85,40 @@ namespace eBuzz
             }
         }
 
+        /// <summary>
+        /// Reads the connection file, the licence and the settings, and marks the start of this
+        /// instance in the database.
+        /// </summary>
+        public static void LoadSettings()
+        {
+            NameValueCollection oSettings = ConfigurationManager.AppSettings;
+            DataManager.Initialize(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, oSettings["ConnectionFilePath"]));
+
+            string strLicenseStatus;
+            List<Feature> lstLicenseFeatures = NetNetLicense.ReadLicense(out strLicenseStatus);
+            GenericConfigManager.PopulateConfigParamsFromDB(DataManager.WEBADMIN_CONN_STRING, oSettings["ManagerList"], oSettings["MasterMode"], oSettings["OnlineChannelBatch"], oSettings["OnlineChannelBatchSize"], lstLicenseFeatures, strLicenseStatus, Convert.ToBoolean(oSettings["STMPLogEnabled"]), Convert.ToBoolean(oSettings["DBMessageLogEnabled"]), oSettings["InstantsName"]);
+            DataManager.UpdateStartTimeInDB();
+        }
+
+        /// <summary>
+        /// Loads the masters, message categories, channels, managers, users and subscriptions in
+        /// the order the loads depend on.
+        /// </summary>
+        public static void LoadData()
+        {
+            DataManager.PrepareUserCategory();
+            DataManager.PrepareUserStatus();
+            DataManager.GetProductTypeMaster();
+            DataManager.GetRecoMsgCatFormats();
+            DataManager.GetOdinCategoryMappingFromDB();
+            ExternalDataSrc.Initialize();
+            DataManager.PrepareMsgCatTypes();
+            DataManager.PrepareChannelsAndGateways();
+            DataManager.PrepareManagerList(GenericConfigManager.MULTI_INSTANTS, GenericConfigManager.ASSIGNED_MANAGERS);
+            DataManager.PrepareUserDetails();
+            DataManager.PrepareUserSubscriptions();
+        }
+
         public static void Stop()
         {
             if (oUpdateTimer != null)
@@ -116,7 +133,7 @@ namespace eBuzz
         /// <summary>
         /// Applies what changed in the databases since the last refresh time.
         /// </summary>
-        private static void UpdateData(object state)
+        public static void UpdateData(object state)
         {
             try
             {
