@@ -76,6 +76,13 @@ namespace eBuzz.Tests
             Assert.Equal(new[] { 3 }, Subscriber("NEWS", "U1001", "OG1").ChannelIds);
             Assert.Equal(4, BaseMessageCategory.SubscriptionLists["MSGCAT_ALL"].Count);
             Assert.Empty(Subscriber("MSGCAT_ALL", "U1003", "G2").ChannelIds);
+
+            Assert.Equal("Corporate", BaseMessageCategory.UserCategoryList[2]);
+            Assert.Equal(new[] { "All", "Active", "Dormant" }, BaseMessageCategory.UserStatusList.Values);
+            Assert.Equal("Margin intraday", DataManager.ProductTypeMaster["MIS"]);
+            Assert.Equal("Sell {0} at {1}", BaseMessageCategory.dRecoMsgCatFormats[Tuple.Create(1, 2)]);
+            Assert.Equal(20, BaseMessageCategory.OdinCatMapping[2]);
+            Assert.Equal(2, ((DataTable)ExternalDataSrc.dcAllDataDictionary["TPA"]).Rows.Count);
         }
 
         [Fact]
@@ -142,24 +149,6 @@ namespace eBuzz.Tests
             Assert.Equal("eBuzz: {0}", System.Text.Encoding.UTF8.GetString(DataManager.GetChannelDefaultTemplate(3)));
             Assert.Null(DataManager.GetChannelDefaultTemplate(5));
             Assert.Equal(2, DataManager.GetEmailTemplates().Tables[0].Rows.Count);
-        }
-
-        [Fact]
-        public void MastersAndMappingsLoad()
-        {
-            DataManager.PrepareUserCategory();
-            DataManager.PrepareUserStatus();
-            DataManager.GetProductTypeMaster();
-            DataManager.GetRecoMsgCatFormats();
-            DataManager.GetOdinCategoryMappingFromDB();
-            ExternalDataSrc.Initialize();
-
-            Assert.Equal("Corporate", BaseMessageCategory.UserCategoryList[2]);
-            Assert.Equal(new[] { "All", "Active", "Dormant" }, BaseMessageCategory.UserStatusList.Values);
-            Assert.Equal("Margin intraday", DataManager.ProductTypeMaster["MIS"]);
-            Assert.Equal("Sell {0} at {1}", BaseMessageCategory.dRecoMsgCatFormats[Tuple.Create(1, 2)]);
-            Assert.Equal(20, BaseMessageCategory.OdinCatMapping[2]);
-            Assert.Equal(2, ((DataTable)ExternalDataSrc.dcAllDataDictionary["TPA"]).Rows.Count);
         }
 
         [Fact]
