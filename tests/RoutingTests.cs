@@ -20,7 +20,7 @@ namespace eBuzz.Tests
     {
         public readonly List<NameValueCollection> lstPosted = new List<NameValueCollection>();
         public readonly List<ScreenMessageEventArgs> lstScreenMessages = new List<ScreenMessageEventArgs>();
-        public readonly MessageQueue oInboundMSMQ = new MessageQueue(@".\private$\ebuzzinbound");
+        public readonly MessageQueue oInboundMSMQ;
         private readonly HttpListener oProvider;
 
         public StartedProgram()
@@ -28,9 +28,21 @@ namespace eBuzz.Tests
             oProvider = ProviderStandIn.Program.Listen("http://127.0.0.1:18085/", (strPath, nvcValues) => { lock (lstPosted) lstPosted.Add(nvcValues); });
             CommonMethods.SendScreenMessage += lstScreenMessages.Add;
             MessageEventProcessor.SendScreenMessage += lstScreenMessages.Add;
-            Assert.True(Program.Start());
+            oInboundMSMQ = new MessageQueue(@".\private$\ebuzzinbound");
             oInboundMSMQ.Formatter = new XmlMessageFormatter(new Type[] { typeof(string) });
-            oInboundMSMQ.Purge();
+            // Messages left by an earlier run are taken off before the program starts; Receive
+            // throws once the queue is empty.
+            try
+            {
+                while (true)
+                {
+                    oInboundMSMQ.Receive(TimeSpan.Zero);
+                }
+            }
+            catch (MessageQueueException)
+            {
+            }
+            Assert.True(Program.Start());
         }
 
         public void Dispose()
