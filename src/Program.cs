@@ -25,23 +25,24 @@ namespace eBuzz
         {
             CommonMethods.SendScreenMessage += ShowScreenMessage;
             MessageEventProcessor.SendScreenMessage += ShowScreenMessage;
-            if (Start())
+            // The MSMQ connections keep their threads alive, so the process is ended by Exit.
+            if (!Start())
             {
-                string strCommand;
-                while ((strCommand = Console.ReadLine()) != null && strCommand.Trim().ToLower() != "stop")
-                {
-                    if (strCommand.Trim().ToLower() == "pause")
-                    {
-                        ChannelManager.PauseChannels();
-                    }
-                    else if (strCommand.Trim().ToLower() == "resume")
-                    {
-                        ChannelManager.ResumeChannels();
-                    }
-                }
-                Stop();
+                Environment.Exit(1);
             }
-            // The MSMQ connections keep their threads alive, so the process is ended here.
+            string strCommand;
+            while ((strCommand = Console.ReadLine()) != null && strCommand.Trim().ToLower() != "stop")
+            {
+                if (strCommand.Trim().ToLower() == "pause")
+                {
+                    ChannelManager.PauseChannels();
+                }
+                else if (strCommand.Trim().ToLower() == "resume")
+                {
+                    ChannelManager.ResumeChannels();
+                }
+            }
+            Stop();
             Environment.Exit(0);
         }
 
