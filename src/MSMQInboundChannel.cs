@@ -8,9 +8,9 @@ using eBuzz.Interfaces;
 namespace eBuzz.Channels
 {
     /// <summary>
-    /// Inbound channel: every MSMQ_INBOUND_POLL_INTERVAL ms it takes the messages waiting in the
-    /// MSMQ queue named in its gateway parameters (QueuePath) into InBoundChannelMsgQ, whose
-    /// enqueue event hands them to MessageEventProcessor.
+    /// Inbound channel: it takes the messages of the MSMQ queue named in its gateway parameters
+    /// (QueuePath) into InBoundChannelMsgQ, whose enqueue event hands them to MessageEventProcessor,
+    /// waiting up to MSMQ_INBOUND_POLL_INTERVAL ms for each, and polls again after an empty wait.
     /// </summary>
     public class MSMQInboundChannel : IChannel
     {
@@ -69,12 +69,12 @@ namespace eBuzz.Channels
                 {
                     while (!bPaused && !bStopped)
                     {
-                        inboundChannelsMessageQ.Enqueue(oMSMQueue.Receive(TimeSpan.Zero));
+                        inboundChannelsMessageQ.Enqueue(oMSMQueue.Receive(TimeSpan.FromMilliseconds(GenericConfigManager.MSMQ_INBOUND_POLL_INTERVAL)));
                     }
                 }
                 catch (MessageQueueException)
                 {
-                    // Receive throws when the MSMQ queue holds no message.
+                    // Receive throws when no message came within the interval.
                 }
                 catch (Exception ex)
                 {

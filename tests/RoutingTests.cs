@@ -31,12 +31,12 @@ namespace eBuzz.Tests
             oInboundMSMQ = new MessageQueue(@".\private$\ebuzzinbound");
             oInboundMSMQ.Formatter = new XmlMessageFormatter(new Type[] { typeof(string) });
             // Messages left by an earlier run are taken off before the program starts; Receive
-            // throws once the queue is empty.
+            // throws once none comes within its timeout.
             try
             {
                 while (true)
                 {
-                    oInboundMSMQ.Receive(TimeSpan.Zero);
+                    oInboundMSMQ.Receive(TimeSpan.FromMilliseconds(500));
                 }
             }
             catch (MessageQueueException)
@@ -117,6 +117,8 @@ namespace eBuzz.Tests
         public void PausedOrStoppedChannelsTakeNothingUntilResumedOrStarted()
         {
             ChannelManager.PauseChannels();
+            // A receive already waiting when the channel is paused may still take a message.
+            Thread.Sleep(GenericConfigManager.MSMQ_INBOUND_POLL_INTERVAL);
             oProgram.Send("GENERAL", "While paused");
             Thread.Sleep(1500);
             Assert.Empty(oProgram.lstPosted);
