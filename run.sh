@@ -14,7 +14,8 @@ fi
 $SUDO service mariadb start >/dev/null
 for f in webadmin odin manager users; do $SUDO mysql < "db/$f.sql"; done
 # RabbitMQ, which carries MSMQ (System.Messaging) under Mono.
-$SUDO service rabbitmq-server start >/dev/null
+# Its init script reports a failed start when its own wait ends early, though the node comes up: await it.
+$SUDO service rabbitmq-server start >/dev/null || sleep 5
 $SUDO rabbitmqctl -q await_startup
 
 dotnet build tests/eBuzz.Tests.csproj -nologo -v q
