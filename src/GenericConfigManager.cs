@@ -123,7 +123,7 @@ namespace eBuzz.Common
 
         /// <summary>
         /// Assignments run in order inside one try, so the first parse or lookup failure logs and
-        /// leaves every later setting at its previous value.
+        /// is rethrown, and the caller knows the settings are not all loaded.
         /// </summary>
         public static void PopulateConfigParamsFromDB(string WEBADMIN_CONN_STRING, string ManagerList, string MasterMode, string OnlineChannelBatchEnabled, string strOnlineChannelBatchSize, List<Feature> LicenseFeatureList, string strLicenseStatus, bool STMPLogEnabled, bool DBMessageLogEnabled, string InstantsName)
         {
@@ -166,9 +166,12 @@ namespace eBuzz.Common
                 EBUZZ_TRADE_MTMSQUAREOFF_ALLOW = GetConfigParamValue("EBUZZ_SQUAREOFF_ALLOW_IN_TRADE").ToUpper().Equals("ON") ? true : false;
                 EBUZZ_SQUAREOFFTYPE_IN_TRADE = Convert.ToString(GetConfigParamValue("EBUZZ_SQUAREOFFTYPE_IN_TRADE"));
                 EBUZZ_ALERTS_CHECK_SUBSCRIPTION = GetConfigParamValue("EBUZZ_ALERTS_CHECK_SUBSCRIPTION").ToUpper().Equals("ON") ? true : false;
-                // A missing or non-numeric value makes Convert.ToInt32 throw and ends the load
-                // here, since a missing key gives "" and not null.
-                EBUZZ_NO_OF_DEALERS = Convert.ToInt32(GetConfigParamValue("EBUZZ_NO_OF_DEALERS"));
+                // A missing or blank value keeps the default; a non-numeric one makes
+                // Convert.ToInt32 throw and ends the load here.
+                if (GetConfigParamValue("EBUZZ_NO_OF_DEALERS").Length > 0)
+                {
+                    EBUZZ_NO_OF_DEALERS = Convert.ToInt32(GetConfigParamValue("EBUZZ_NO_OF_DEALERS"));
+                }
                 EBUZZ_NESPER_ALERTS_CHECK_SUBSCRIPTION = GetConfigParamValue("EBUZZ_NESPER_ALERTS_CHECK_SUBSCRIPTION").ToUpper().Equals("ON") ? true : false;
                 // MasterMode, ManagerList and the other string arguments must not be null or the
                 // call throws and the load stops.
@@ -188,7 +191,10 @@ namespace eBuzz.Common
                 EBUZZ_OnlineChannelBatch = GetConfigParamValue("EBUZZ_OnlineChannelBatch");
                 ONLINE_CHANNEL_BATCH = EBUZZ_OnlineChannelBatch.ToUpper().Equals("ON") ? true : false;
                 EBUZZ_OnlineChannelBatchSize = GetConfigParamValue("EBUZZ_OnlineChannelBatchSize");
-                ONLINE_CHANNEL_BATCH_SIZE = Convert.ToInt32(EBUZZ_OnlineChannelBatchSize);
+                if (EBUZZ_OnlineChannelBatchSize.Length > 0)
+                {
+                    ONLINE_CHANNEL_BATCH_SIZE = Convert.ToInt32(EBUZZ_OnlineChannelBatchSize);
+                }
 
                 //Instants Archive Value
                 if (GetConfigParamValue("EBUZZ_ARCHIVE_DAYS").Length > 0)
@@ -295,6 +301,7 @@ namespace eBuzz.Common
             catch(Exception ex)
             {
                 LogWriter.WriteErrorLog("GenericConfigManager.cs", "GenericConfigManager", "PopulateConfigParamsFromDB", ex.ToString());
+                throw;
             }
         }
 
@@ -354,7 +361,7 @@ namespace eBuzz.Common
         }
 
         /// <summary>
-        /// Errors are only logged, so callers get no signal that the value was not saved.
+        /// Errors are logged and rethrown, so callers know when the value was not saved.
         /// </summary>
         public static void SetAutoStartValue(string WEBADMIN_CONN_STRING, string sValue)
         {
@@ -366,6 +373,7 @@ namespace eBuzz.Common
             catch (Exception ex)
             {
                 LogWriter.WriteErrorLog("GenericConfigManager.cs", "GenericConfigManager", "SetAutoStartValue", ex.ToString());
+                throw;
             }
 
         }

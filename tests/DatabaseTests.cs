@@ -138,6 +138,26 @@ namespace eBuzz.Tests
         }
 
         [Fact]
+        public void BlankCountsKeepTheirDefaultsAndASettingThatDoesNotParseFailsTheLoad()
+        {
+            try
+            {
+                ExecuteSql("UPDATE tblApplicationParams SET sParamValue = '' WHERE sParamName IN ('EBUZZ_NO_OF_DEALERS', 'EBUZZ_OnlineChannelBatchSize')");
+                GenericConfigManager.EBUZZ_TRADE_SELL_TEXT = string.Empty;
+                Program.LoadSettings();
+                Assert.Equal("Sold", GenericConfigManager.EBUZZ_TRADE_SELL_TEXT);
+
+                ExecuteSql("UPDATE tblApplicationParams SET sParamValue = 'often' WHERE sParamName = 'EBUZZ_MSMQ_INBOUND_POLL_INTERVAL'");
+                Assert.Throws<FormatException>(() => Program.LoadSettings());
+            }
+            finally
+            {
+                ExecuteSql("UPDATE tblApplicationParams SET sParamValue = '1' WHERE sParamName = 'EBUZZ_NO_OF_DEALERS'; UPDATE tblApplicationParams SET sParamValue = '100' WHERE sParamName = 'EBUZZ_OnlineChannelBatchSize';" +
+                    "UPDATE tblApplicationParams SET sParamValue = '500' WHERE sParamName = 'EBUZZ_MSMQ_INBOUND_POLL_INTERVAL';");
+            }
+        }
+
+        [Fact]
         public void ChannelTemplatesByCategoryChannelAndDefault()
         {
             ChannelTemplateInfo oTemplate = DataManager.GetChannelDefaultTemplate(2, "GENERAL", "G1");
