@@ -833,17 +833,17 @@ namespace eBuzz.Common
                     currentUserId = (int)dr["nWAUserId"];
 
                     // ODIN-dependent categories key users by ODIN group id, and others by login
-                    // group id. Removals and updates in UpdateUserSubscriptions build the same
-                    // key, so both sides must change together.
+                    // group id, trimmed. Removals and updates in UpdateUserSubscriptions build the
+                    // same key, so both sides must change together.
                     if (bOdinDependent)
                     {
-                        userInfokey.GroupId = dr["sODINGroupId"] != DBNull.Value ? (string)dr["sODINGroupId"] : null;
+                        userInfokey.GroupId = dr["sODINGroupId"] != DBNull.Value ? dr["sODINGroupId"].ToString().Trim() : null;
                     }
                     else
                     {
-                        userInfokey.GroupId = dr["sLoginGroupId"] != DBNull.Value ? (string)dr["sLoginGroupId"] : null;
+                        userInfokey.GroupId = dr["sLoginGroupId"] != DBNull.Value ? dr["sLoginGroupId"].ToString().Trim() : null;
                     }
-                    userInfokey.UserId = (string)dr["sLoginUserId"];
+                    userInfokey.UserId = dr["sLoginUserId"].ToString().Trim();
 
                     // This grouping assumes the rows of one user arrive next to each other. A user
                     // whose rows are split by another user's row starts a fresh entry, and TryAdd

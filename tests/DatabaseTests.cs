@@ -109,11 +109,16 @@ namespace eBuzz.Tests
         [Fact]
         public void AutoUpdateAppliesWhatChangedSinceTheRefreshTime()
         {
-            Program.LoadData();
-            DateTime dtStarted = GenericConfigManager.EBUZZ_LAST_REFRESH_TIME;
             try
             {
-                ExecuteSql("INSERT INTO tblUser (nWAUserId, sLoginUserId, sLoginGroupId, sODINGroupId, nCategoryId, nStatus, sManagerIP, nOnlineStatus) VALUES (5, 'U1005', 'G1', 'OG1', 1, 1, '127.0.0.2', 0);" +
+                // A login id stored with trailing spaces is keyed trimmed by the load and the update.
+                ExecuteSql("INSERT INTO tblUser (nWAUserId, sLoginUserId, sLoginGroupId, sODINGroupId, nCategoryId, nStatus, sManagerIP, nOnlineStatus) VALUES (6, 'U1006  ', 'G1', 'OG1', 1, 1, '127.0.0.1', 0);" +
+                    "INSERT INTO tblUserSubscription (nWAUserId, sMsgCatCode, nChannelId, sOnlineOption, bActive) VALUES (6, 'GENERAL', 1, '', 1);");
+                Program.LoadData();
+                DateTime dtStarted = GenericConfigManager.EBUZZ_LAST_REFRESH_TIME;
+                Assert.NotNull(Subscriber("GENERAL", "U1006", "G1"));
+                ExecuteSql("UPDATE tblUserSubscription SET bActive = 0 WHERE nWAUserId = 6;" +
+                    "INSERT INTO tblUser (nWAUserId, sLoginUserId, sLoginGroupId, sODINGroupId, nCategoryId, nStatus, sManagerIP, nOnlineStatus) VALUES (5, 'U1005', 'G1', 'OG1', 1, 1, '127.0.0.2', 0);" +
                     "INSERT INTO tblUserSubscription (nWAUserId, sMsgCatCode, nChannelId, sOnlineOption, bActive) VALUES (5, 'GENERAL', 3, 'Y', 1);" +
                     "UPDATE tblUserSubscription SET bActive = 0 WHERE nWAUserId = 3 AND sMsgCatCode = 'GENERAL' AND nChannelId = 3;" +
                     "UPDATE tblMessageCategory SET bActive = 0 WHERE sMsgCatCode = 'NEWS';");
@@ -127,11 +132,12 @@ namespace eBuzz.Tests
                 Assert.Equal(new[] { 3 }, Subscriber("GENERAL", "U1005", "G1").ChannelIds);
                 Assert.Same(BaseMessageCategory.UserDetailsLists[5], Subscriber("GENERAL", "U1005", "G1").UserDetail);
                 Assert.Equal(new[] { 1 }, Subscriber("GENERAL", "U1003", "G2").ChannelIds);
+                Assert.Null(Subscriber("GENERAL", "U1006", "G1"));
                 Assert.True(GenericConfigManager.EBUZZ_LAST_REFRESH_TIME >= dtStarted);
             }
             finally
             {
-                ExecuteSql("DELETE FROM tblUserSubscription WHERE nWAUserId = 5; DELETE FROM tblUser WHERE nWAUserId = 5;" +
+                ExecuteSql("DELETE FROM tblUserSubscription WHERE nWAUserId IN (5, 6); DELETE FROM tblUser WHERE nWAUserId IN (5, 6);" +
                     "UPDATE tblUserSubscription SET bActive = 1 WHERE nWAUserId = 3 AND sMsgCatCode = 'GENERAL' AND nChannelId = 3;" +
                     "UPDATE tblMessageCategory SET bActive = 1 WHERE sMsgCatCode = 'NEWS';");
             }
