@@ -77,11 +77,8 @@ namespace eBuzz.Common
                                             continue;
                                         }
                                          eBuzz.BaseClassesNStructs.eBuzzOutBoundMessage oOutBoundMessage = new eBuzz.BaseClassesNStructs.eBuzzOutBoundMessage();
-                                         // If building fails, the error is logged and the blank
-                                         // message created above still goes through the channel
-                                         // checks below. For channel 4 an empty DeliveryAddress
-                                         // makes ValidateOnlineChannel reject it, but other
-                                         // channels add the blank message.
+                                         // If building fails, the error is logged and the user
+                                         // gets nothing on this channel.
                                          try
                                          {
                                              // A TRADEEOD message with a non-empty
@@ -128,6 +125,7 @@ namespace eBuzz.Common
                                          {
                                              LogWriter.WriteErrorLog("MessageSplitter.cs", "MessageSplitter", "Split", nEx.ToString());
                                              LogWriter.WriteInfoLog("Info", "MessageSplitterDetails: " + "channelId- " + channelId + " UserId-" + oUserinfo.UserId + " Group-" + oUserinfo.GroupId);
+                                             continue;
                                          }
                                      // Channel 4 messages are added only after the user's online
                                      // status and manager mapping pass validation. Every other

@@ -100,6 +100,16 @@ namespace eBuzz.Tests
         }
 
         [Fact]
+        public void AUserWhoseMessageCannotBeBuiltGetsNothingOnThatChannel()
+        {
+            UserInfo oNoEmail = User("U2", 0, "127.0.0.1", "D2", 1, 2);
+            oNoEmail.UserDetail.DeliveryAddresses.RemoveAt(2);
+            eBuzzMessage oMessage = new eBuzzMessage { MessageCatCode = "GENERAL", SubscribedUsers = new List<UserInfo> { oNoEmail, User("U1", 0, "127.0.0.1", "D1", 2) } };
+
+            Assert.Equal(new[] { "U2:1:98U2", "U1:2:U1@example.com" }, Split(oMessage));
+        }
+
+        [Fact]
         public void OnlineChannelRejectsUsersItCannotReachAndLogsEach()
         {
             GenericConfigManager.DB_MESSAGE_LOGGING_ENABLED = true;
