@@ -133,9 +133,8 @@ namespace eBuzz.Common
 		{
 			bool result = base.TryDequeue(out oMessage);
 			
-			// Unlike eBuzzQueue, this raises the event even when the dequeue fails. Handlers then
-			// receive a null Message.
-			if (dequeueEvent != null)
+			// As in eBuzzQueue, the event fires only after a successful dequeue.
+			if (result && dequeueEvent != null)
 			{
 				dequeueEvent(new eBuzzMessageEventArgs(oMessage));
 			}
@@ -170,8 +169,8 @@ namespace eBuzz.Common
 		{
 			bool result = base.TryDequeue(out oMessage);
 			
-			// Also fires when the dequeue fails, and Message is null in that case.
-			if (dequeueEvent != null)
+			// Fires only after a successful dequeue, so Message is never null.
+			if (result && dequeueEvent != null)
 			{
 				dequeueEvent(new eBuzzOutBoundMessageEventArgs(oMessage));
 			}
@@ -231,8 +230,7 @@ namespace eBuzz.Common
 				return null;
 			}
 			
-			// Checking and then adding is not atomic. Two threads can each build a queue, and the
-			// loser's TryAdd fails while it still returns its own unregistered instance.
+			// Two threads can each build a queue; GetOrAdd gives both the one registered first.
 			if (queueList.ContainsKey(queueName))
 			{
 				retval = queueList[queueName];
@@ -245,23 +243,20 @@ namespace eBuzz.Common
 						var obzMessageQueue = new eBuzzMessageQueue();
 						obzMessageQueue.eBuzzQueueName = queueName;
 
-						queueList.TryAdd(queueName, obzMessageQueue);
-						retval = obzMessageQueue;
+						retval = queueList.GetOrAdd(queueName, obzMessageQueue);
 						break;
 
 				case QueueTypes.eBuzzOutBoundMessageQueue:
 					var oeBuzzOutBoundMessageQueue = new eBuzzOutBoundMessageQueue();
                     oeBuzzOutBoundMessageQueue.eBuzzQueueName = queueName;
 
-					queueList.TryAdd(queueName, oeBuzzOutBoundMessageQueue);
-					retval = oeBuzzOutBoundMessageQueue;
+					retval = queueList.GetOrAdd(queueName, oeBuzzOutBoundMessageQueue);
 					break;
 
 				default:
 						var oDefMessageQueue = new eBuzzQueue();
 						oDefMessageQueue.eBuzzQueueName = queueName;
-						queueList.TryAdd(queueName, oDefMessageQueue);
-						retval = oDefMessageQueue;
+						retval = queueList.GetOrAdd(queueName, oDefMessageQueue);
 					
 					break;
 				}

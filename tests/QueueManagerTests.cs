@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Messaging;
+using System.Threading;
 using eBuzz.BaseClassesNStructs;
 using eBuzz.Common;
 using Xunit;
@@ -23,6 +24,33 @@ namespace eBuzz.Tests
             Assert.False(eBuzzQueueManager.RemoveQueue(" TestQ_Create "));
             Assert.True(eBuzzQueueManager.RemoveQueue("TestQ_Create"));
             Assert.Null(eBuzzQueueManager.GetQueue("TestQ_Create"));
+
+            // Two threads that create one new name at once both get the queue that is registered;
+            // the second starts a little later each round.
+            IeBuzzQueue oSecondQueue = null;
+            int nMismatches = 0;
+            Barrier oBarrier = new Barrier(2);
+            Thread oSecond = new Thread(() =>
+            {
+                for (int i = 0; i < 2000; i++)
+                {
+                    oBarrier.SignalAndWait();
+                    Thread.SpinWait(i % 50);
+                    oSecondQueue = eBuzzQueueManager.CreateQueue("TestQ_Race" + i, eBuzzQueueManager.QueueTypes.eBuzzQueue);
+                    oBarrier.SignalAndWait();
+                }
+            });
+            oSecond.Start();
+            for (int i = 0; i < 2000; i++)
+            {
+                oBarrier.SignalAndWait();
+                IeBuzzQueue oFirstQueue = eBuzzQueueManager.CreateQueue("TestQ_Race" + i, eBuzzQueueManager.QueueTypes.eBuzzQueue);
+                oBarrier.SignalAndWait();
+                nMismatches += oFirstQueue == oSecondQueue ? 0 : 1;
+                eBuzzQueueManager.RemoveQueue("TestQ_Race" + i);
+            }
+            oSecond.Join();
+            Assert.Equal(0, nMismatches);
         }
 
         [Fact]
@@ -43,7 +71,7 @@ namespace eBuzz.Tests
         }
 
         [Fact]
-        public void eBuzzMessageQueuesRaiseDequeueEventAlsoWhenEmpty()
+        public void eBuzzMessageQueuesRaiseDequeueEventOnlyForADequeuedMessage()
         {
             eBuzzMessageQueue oQueue = new eBuzzMessageQueue();
             eBuzzOutBoundMessageQueue oOutQueue = new eBuzzOutBoundMessageQueue();
@@ -62,11 +90,9 @@ namespace eBuzz.Tests
             Assert.True(oOutQueue.TryDequeue(out oOutMessage));
             Assert.False(oOutQueue.TryDequeue(out oOutMessage));
 
-            Assert.Equal(6, lstEvents.Count);
+            Assert.Equal(4, lstEvents.Count);
             Assert.Same(lstEvents[0], lstEvents[1]);
-            Assert.Null(lstEvents[2]);
-            Assert.Same(lstEvents[3], lstEvents[4]);
-            Assert.Null(lstEvents[5]);
+            Assert.Same(lstEvents[2], lstEvents[3]);
         }
     }
 }
