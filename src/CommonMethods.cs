@@ -189,31 +189,31 @@ namespace eBuzz.Common
             if (!blnSMS && lstChannelNames.Contains("SMS"))
             {
                 lstChannelNames.Remove("SMS");
-                SendScreenMessage(new ScreenMessageEventArgs("Channel: SMS failed to loaded. License does not exists for this channel.", Color.Red));
+                SendScreenMessage?.Invoke(new ScreenMessageEventArgs("Channel: SMS failed to loaded. License does not exists for this channel.", Color.Red));
             }
 
             if (!blnEmail && lstChannelNames.Contains("EMAIL"))
             {
                 lstChannelNames.Remove("EMAIL");
-                SendScreenMessage(new ScreenMessageEventArgs("Channel: EMAIL failed to loaded. License does not exists for this channel.", Color.Red));
+                SendScreenMessage?.Invoke(new ScreenMessageEventArgs("Channel: EMAIL failed to loaded. License does not exists for this channel.", Color.Red));
             }
 
             if (!blnOnline && lstChannelNames.Contains("ONLINE"))
             {
                 lstChannelNames.Remove("ONLINE");
-                SendScreenMessage(new ScreenMessageEventArgs("Channel: ONLINE failed to loaded. License does not exists for this channel.", Color.Red));
+                SendScreenMessage?.Invoke(new ScreenMessageEventArgs("Channel: ONLINE failed to loaded. License does not exists for this channel.", Color.Red));
             }
 
             if (!blnBroadcast && lstChannelNames.Contains("BROADCAST"))
             {
                 lstChannelNames.Remove("BROADCAST");
-                SendScreenMessage(new ScreenMessageEventArgs("Channel: BROADCAST failed to loaded. License does not exists for this channel.", Color.Red));
+                SendScreenMessage?.Invoke(new ScreenMessageEventArgs("Channel: BROADCAST failed to loaded. License does not exists for this channel.", Color.Red));
             }
 
             if (!blnPushNotification && lstChannelNames.Contains("NOTIFICATION"))
             {
                 lstChannelNames.Remove("NOTIFICATION");
-                SendScreenMessage(new ScreenMessageEventArgs("Channel: NOTIFICATION failed to loaded. License does not exists for this channel.", Color.Red));
+                SendScreenMessage?.Invoke(new ScreenMessageEventArgs("Channel: NOTIFICATION failed to loaded. License does not exists for this channel.", Color.Red));
             }
 
             if (GenericConfigManager.EBUZZ_ORDERTRADE_REALTIME_STATUS == "OFF")
@@ -221,17 +221,17 @@ namespace eBuzz.Common
                 if (lstChannelNames.Contains("DBORDREAL"))
                 {
                     lstChannelNames.Remove("DBORDREAL");
-                    SendScreenMessage(new ScreenMessageEventArgs("Channel: DBORDREAL failed to loaded. License does not exists for this feature.", Color.Red));
+                    SendScreenMessage?.Invoke(new ScreenMessageEventArgs("Channel: DBORDREAL failed to loaded. License does not exists for this feature.", Color.Red));
                 }
                 if (lstChannelNames.Contains("DBTRAREAL"))
                 {
                     lstChannelNames.Remove("DBTRAREAL");
-                    SendScreenMessage(new ScreenMessageEventArgs("Channel: DBTRAREAL failed to loaded. License does not exists for this feature.", Color.Red));
+                    SendScreenMessage?.Invoke(new ScreenMessageEventArgs("Channel: DBTRAREAL failed to loaded. License does not exists for this feature.", Color.Red));
                 }
                 if (lstChannelNames.Contains("DBSQOFFTRAREAL"))
                 {
                     lstChannelNames.Remove("DBSQOFFTRAREAL");
-                    SendScreenMessage(new ScreenMessageEventArgs("Channel: DBSQOFFTRAREAL failed to loaded. License does not exists for this feature.", Color.Red));
+                    SendScreenMessage?.Invoke(new ScreenMessageEventArgs("Channel: DBSQOFFTRAREAL failed to loaded. License does not exists for this feature.", Color.Red));
                 }
             }
             if (GenericConfigManager.EBUZZ_CONSOLIDATED_TRADEEOD_STATUS == "OFF")
@@ -239,12 +239,12 @@ namespace eBuzz.Common
                 if (lstChannelNames.Contains("DBTRAEOD"))
                 {
                     lstChannelNames.Remove("DBTRAEOD");
-                    SendScreenMessage(new ScreenMessageEventArgs("Channel: DBTRAEOD failed to loaded. License does not exists for this feature.", Color.Red));
+                    SendScreenMessage?.Invoke(new ScreenMessageEventArgs("Channel: DBTRAEOD failed to loaded. License does not exists for this feature.", Color.Red));
                 }
                 if (lstChannelNames.Contains("DBSQOFFTRAEOD"))
                 {
                     lstChannelNames.Remove("DBSQOFFTRAEOD");
-                    SendScreenMessage(new ScreenMessageEventArgs("Channel: DBSQOFFTRAEOD failed to loaded. License does not exists for this feature.", Color.Red));
+                    SendScreenMessage?.Invoke(new ScreenMessageEventArgs("Channel: DBSQOFFTRAEOD failed to loaded. License does not exists for this feature.", Color.Red));
                 }
             }
             if (GenericConfigManager.EBUZZ_MTM_LOSS_REALTIME_STATUS == "OFF")
@@ -252,7 +252,7 @@ namespace eBuzz.Common
                 if (lstChannelNames.Contains("DBMTMREAL"))
                 {
                     lstChannelNames.Remove("DBMTMREAL");
-                    SendScreenMessage(new ScreenMessageEventArgs("Channel: DBMTMREAL failed to loaded. License does not exists for this feature.", Color.Red));
+                    SendScreenMessage?.Invoke(new ScreenMessageEventArgs("Channel: DBMTMREAL failed to loaded. License does not exists for this feature.", Color.Red));
                 }
             }
             if (GenericConfigManager.EBUZZ_MESSAGE_SCHEDULER_STATUS == "OFF")
@@ -260,7 +260,7 @@ namespace eBuzz.Common
                 if (lstChannelNames.Contains("DBSCHEDULER"))
                 {
                     lstChannelNames.Remove("DBSCHEDULER");
-                    SendScreenMessage(new ScreenMessageEventArgs("Channel: DBSCHEDULER failed to loaded. License does not exists for this feature.", Color.Red));
+                    SendScreenMessage?.Invoke(new ScreenMessageEventArgs("Channel: DBSCHEDULER failed to loaded. License does not exists for this feature.", Color.Red));
                 }
             }
 
@@ -269,7 +269,7 @@ namespace eBuzz.Common
                 if (lstChannelNames.Contains("DBDEALERTRD"))
                 {
                     lstChannelNames.Remove("DBDEALERTRD");
-                    SendScreenMessage(new ScreenMessageEventArgs("Channel: DBDEALERTRD failed to loaded. License does not exists for this feature.", Color.Red));
+                    SendScreenMessage?.Invoke(new ScreenMessageEventArgs("Channel: DBDEALERTRD failed to loaded. License does not exists for this feature.", Color.Red));
                 }
             }
 

@@ -67,9 +67,13 @@ namespace eBuzz.Common
                     System.Threading.Tasks.Task.Factory.StartNew(() => ProcessMessages(dequeuedMsg), System.Threading.Tasks.TaskCreationOptions.LongRunning);
                 }
             }
-            // If a message arrives after the last failed TryDequeue but before this line, no event
-            // is raised for it and it waits until the next enqueue.
             inboundChannelsMessageQ.enqueueEvent += InboundChannelsMsgQHandler;
+            // A message that arrived after the last failed TryDequeue but before the handler was
+            // reattached raised no event, so it is drained now.
+            if (!inboundChannelsMessageQ.IsEmpty)
+            {
+                InboundChannelsMsgQ_enqueueEvent(e);
+            }
 
         }
 
@@ -136,9 +140,7 @@ namespace eBuzz.Common
                 }
                 else
                 {
-                    // Raising an event with no subscribers throws NullReferenceException here,
-                    // which the catch below logs in place of the screen message.
-                    SendScreenMessage(new ScreenMessageEventArgs("Failed to process message. " + strMsgCat + " is invalid/ inactive message category.", Color.Red));
+                    SendScreenMessage?.Invoke(new ScreenMessageEventArgs("Failed to process message. " + strMsgCat + " is invalid/ inactive message category.", Color.Red));
                 }
 
             }
