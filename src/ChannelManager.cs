@@ -43,10 +43,11 @@ namespace eBuzz.Common
             Type t = channelInfo.ChannelType;
 
             IChannel channel;
+            string strChannelName = channelInfo.ChannelName;
             for (int i = 0; i < channelInfo.NumberOfThreads; i++)
             {
                 channel = (IChannel)Activator.CreateInstance(t);
-                channelInfo.ChannelName = channelInfo.ChannelName + "_Thread_" + i;
+                channelInfo.ChannelName = strChannelName + "_Thread_" + i;
 
                 channel.Initialize(channelInfo);
                 if (channel is IOutboundChannel)
@@ -60,6 +61,7 @@ namespace eBuzz.Common
                 }
 
             }
+            channelInfo.ChannelName = strChannelName;
 
         }
 

@@ -64,7 +64,8 @@ namespace eBuzz.Common
             {
                 strKeyName = strKeyName + ">";
 
-                int nPos = strGatewayParam.IndexOf(strKeyName);
+                // A key counts only at the start or after ^, so "QueuePath" does not match "MyQueuePath".
+                int nPos = ("^" + strGatewayParam).IndexOf("^" + strKeyName);
                 if (nPos != -1)
                 {
                     strValue = strGatewayParam.Substring(nPos + strKeyName.Length);
@@ -327,9 +328,10 @@ namespace eBuzz.Common
                 FTCrypto oFtCrypto = new FTCrypto(GenericConfigManager.USER_CONTACT_ENCRYPTION_MODE);
                 return oFtCrypto.Compress(str);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return null;
+                LogWriter.WriteErrorLog("CommonMethods.cs", "CommonMethods", "Compress", ex.ToString());
+                throw;
             }
         }
 

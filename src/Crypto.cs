@@ -41,9 +41,10 @@ namespace eBuzz.Common
             Byte[] DataToEncrypt = UTF8.GetBytes(Message);
             try
             {
-                ICryptoTransform Encryptor = TDESAlgorithm.CreateEncryptor();
-
-                Results = Encryptor.TransformFinalBlock(DataToEncrypt, 0, DataToEncrypt.Length);
+                using (ICryptoTransform Encryptor = TDESAlgorithm.CreateEncryptor())
+                {
+                    Results = Encryptor.TransformFinalBlock(DataToEncrypt, 0, DataToEncrypt.Length);
+                }
             }
             finally
             {
@@ -79,9 +80,10 @@ namespace eBuzz.Common
             // Step 5. Attempt to decrypt the string
             try
             {
-                ICryptoTransform Decryptor = TDESAlgorithm.CreateDecryptor();
-
-                Results = Decryptor.TransformFinalBlock(DataToDecrypt, 0, DataToDecrypt.Length);
+                using (ICryptoTransform Decryptor = TDESAlgorithm.CreateDecryptor())
+                {
+                    Results = Decryptor.TransformFinalBlock(DataToDecrypt, 0, DataToDecrypt.Length);
+                }
             }
             finally
             {

@@ -36,6 +36,7 @@ namespace eBuzz.Common
             catch (Exception e)
             {
                 LogWriter.WriteErrorLog("ExternalDataSources.cs", "ExternalDataSrc", "LoadTPAMappings", e.ToString());
+                throw;
             }
         }
     }
