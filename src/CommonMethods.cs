@@ -357,7 +357,7 @@ namespace eBuzz.Common
         public static int GetMaxMessageLength()
         {
             if (ConfigurationManager.AppSettings["MessageContentMaxLength"] != null)
-                return Convert.ToInt32(ConfigurationManager.AppSettings["MessageContentMaxLength"].ToString());
+                return Convert.ToInt32(ConfigurationManager.AppSettings["MessageContentMaxLength"]);
             else
                 return 7900;
 

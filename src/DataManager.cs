@@ -60,7 +60,7 @@ namespace eBuzz.Common
                             // Each record is "key|value", and a later duplicate key overwrites an
                             // earlier one. A record without '|' throws, and the exception is
                             // logged and rethrown.
-                            hstValues[Getvalues(arrayLines[i])[0]] = Getvalues(arrayLines[i])[1].ToString();
+                            hstValues[Getvalues(arrayLines[i])[0]] = Getvalues(arrayLines[i])[1];
                         }
                     }
                 }
@@ -1321,7 +1321,6 @@ namespace eBuzz.Common
         //This function updates the ODIN category mapping from the Database.
         public static void GetOdinCategoryMappingFromDB()
         {
-            DataTable odinCatList = new DataTable();
             try
             {
                 DataSet ds = dbWebAdmin.ExecuteDataSet(CommandType.StoredProcedure, "stp_MUGetOdinCategoryMapping");

@@ -164,7 +164,7 @@ namespace eBuzz.Common
                 // so false.
                 MULTI_INSTANTS = GetConfigParamValue("EBUZZ_MULTI_INSTANTS").ToUpper().Equals("ON") ? true : false;
                 EBUZZ_TRADE_MTMSQUAREOFF_ALLOW = GetConfigParamValue("EBUZZ_SQUAREOFF_ALLOW_IN_TRADE").ToUpper().Equals("ON") ? true : false;
-                EBUZZ_SQUAREOFFTYPE_IN_TRADE = Convert.ToString(GetConfigParamValue("EBUZZ_SQUAREOFFTYPE_IN_TRADE"));
+                EBUZZ_SQUAREOFFTYPE_IN_TRADE = GetConfigParamValue("EBUZZ_SQUAREOFFTYPE_IN_TRADE");
                 EBUZZ_ALERTS_CHECK_SUBSCRIPTION = GetConfigParamValue("EBUZZ_ALERTS_CHECK_SUBSCRIPTION").ToUpper().Equals("ON") ? true : false;
                 // A missing or blank value keeps the default; a non-numeric one makes
                 // Convert.ToInt32 throw and ends the load here.
@@ -292,11 +292,11 @@ namespace eBuzz.Common
                     EBUZZ_SMS_MAX_RECORD_COUNT = Convert.ToInt32(GetConfigParamValue("EBUZZ_SMS_MAX_RECORD_COUNT"));
                 }
 
-                HTTP_SEND_MECHANISAM = Convert.ToString(GetConfigParamValue("HTTP_SEND_MECHANISAM"));
-                HTTP_EMAIL_API_URL = Convert.ToString(GetConfigParamValue("HTTP_EMAIL_API_URL"));
-                HTTP_API_AUTH_KEY = Convert.ToString(GetConfigParamValue("HTTP_API_AUTH_KEY"));
-                HTTP_API_MEMBER = Convert.ToString(GetConfigParamValue("HTTP_API_MEMBER"));
-                HTTP_SMS_API_URL = Convert.ToString(GetConfigParamValue("HTTP_SMS_API_URL"));
+                HTTP_SEND_MECHANISAM = GetConfigParamValue("HTTP_SEND_MECHANISAM");
+                HTTP_EMAIL_API_URL = GetConfigParamValue("HTTP_EMAIL_API_URL");
+                HTTP_API_AUTH_KEY = GetConfigParamValue("HTTP_API_AUTH_KEY");
+                HTTP_API_MEMBER = GetConfigParamValue("HTTP_API_MEMBER");
+                HTTP_SMS_API_URL = GetConfigParamValue("HTTP_SMS_API_URL");
             }
             catch(Exception ex)
             {
@@ -315,7 +315,7 @@ namespace eBuzz.Common
 
             if (dApplicationConfig.ContainsKey(strKeyName.Trim()))
             {
-                strConfigValue = dApplicationConfig[strKeyName].ToString().Trim();
+                strConfigValue = dApplicationConfig[strKeyName].Trim();
             }
             else
             {
@@ -368,7 +368,7 @@ namespace eBuzz.Common
             try
             {
                 Database database = DatabaseFactory.CreateDatabase(WEBADMIN_CONN_STRING, true);
-                DataSet completeSet0 = database.ExecuteDataSet("stp_MUSetEbuzzAutoStartValue", new object[] { sValue });
+                database.ExecuteDataSet("stp_MUSetEbuzzAutoStartValue", new object[] { sValue });
             }
             catch (Exception ex)
             {

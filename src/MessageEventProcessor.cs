@@ -85,11 +85,9 @@ namespace eBuzz.Common
         {
             try
             {
-                Message qtMessage = oMessage;
-
                 //Extract the msg category 
 
-                string strMsgCat = qtMessage.Label.TrimEnd();
+                string strMsgCat = oMessage.Label.TrimEnd();
                 /// Make sure that msg cat is valid and is currently loaded
                 if (BaseMessageCategory.MessageCatInfoList.ContainsKey(strMsgCat))
                 {
@@ -108,7 +106,7 @@ namespace eBuzz.Common
                         processedMessage.MessageFormatter = BaseMessageCategory.GetMessageCategoryFormatterText(strMsgCat);
 
                         //Process the message
-                        eBuzzMessage processedEbuzzMessage = processedMessage.ProcessMessage(qtMessage);
+                        eBuzzMessage processedEbuzzMessage = processedMessage.ProcessMessage(oMessage);
                         // Dispatch order is child message, then the main message, then each slice
                         // in list order.
                         if (processedMessage.isValidMessage)

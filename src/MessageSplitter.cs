@@ -175,9 +175,7 @@ namespace eBuzz.Common
                          // any user. User, group and dealer fields are left empty.
                          if (oMessage.PreferredChannelIds != null && oMessage.PreferredChannelIds.Contains(17) && !(String.IsNullOrEmpty(oMessage.Topic)))
                          {
-                             eBuzzOutBoundMessage oOutBoundMessage = new eBuzzOutBoundMessage();
-
-                             oOutBoundMessage = MessageSplitter.CreateOutBoundMessage(oMessage.RecDataTime,
+                             eBuzzOutBoundMessage oOutBoundMessage = MessageSplitter.CreateOutBoundMessage(oMessage.RecDataTime,
                                                                                    "",
                                                                                    "",
                                                                                    "",
