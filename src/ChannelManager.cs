@@ -76,9 +76,9 @@ namespace eBuzz.Common
                         channel.StartChannel();
                     }
                 }
-                catch (Exception oError1)
+                catch (Exception oError)
                 {
-                    LogWriter.WriteErrorLog("ChannelManager.cs", "ChannelManager", "StartChannels", oError1.ToString());
+                    LogWriter.WriteErrorLog("ChannelManager.cs", "ChannelManager", "StartChannels", oError.ToString());
                 }
             }
             foreach (IChannel channel in channelList.Values)
@@ -90,9 +90,9 @@ namespace eBuzz.Common
                         channel.StartChannel();
                     }
                 }
-                catch (Exception oError1)
+                catch (Exception oError)
                 {
-                    LogWriter.WriteErrorLog("ChannelManager.cs", "ChannelManager", "StartChannels", oError1.ToString());
+                    LogWriter.WriteErrorLog("ChannelManager.cs", "ChannelManager", "StartChannels", oError.ToString());
                 }
             }
         }
@@ -108,9 +108,9 @@ namespace eBuzz.Common
                         channel.StopChannel();
                     }
                 }
-                catch (Exception oError1)
+                catch (Exception oError)
                 {
-                    LogWriter.WriteErrorLog("ChannelManager.cs", "ChannelManager", "StopChannels", oError1.ToString());
+                    LogWriter.WriteErrorLog("ChannelManager.cs", "ChannelManager", "StopChannels", oError.ToString());
                 }
             }
             foreach (IChannel channel in channelList.Values)
@@ -122,9 +122,9 @@ namespace eBuzz.Common
                         channel.StopChannel();
                     }
                 }
-                catch (Exception oError1)
+                catch (Exception oError)
                 {
-                    LogWriter.WriteErrorLog("ChannelManager.cs", "ChannelManager", "StopChannels", oError1.ToString());
+                    LogWriter.WriteErrorLog("ChannelManager.cs", "ChannelManager", "StopChannels", oError.ToString());
                 }
             }
         }

@@ -136,12 +136,12 @@ namespace eBuzz.Common
                 //Get a list of application configs from the database and loop thrrough them and add them to the configuration variables
                 Database database = DatabaseFactory.CreateDatabase(WEBADMIN_CONN_STRING, true);
 
-                DataSet completeSet0 = database.ExecuteDataSet("stp_GetApplicationParams_eBuzz");
+                DataSet dsApplicationParams = database.ExecuteDataSet("stp_GetApplicationParams_eBuzz");
                 dApplicationConfig = new Dictionary<string, string>();
 
                 // Keys are trimmed and the first row wins on duplicates; application params load
                 // first, so they win over a message config param of the same name.
-                foreach (DataRow dr in completeSet0.Tables[0].Rows)
+                foreach (DataRow dr in dsApplicationParams.Tables[0].Rows)
                 {
                     if (!dApplicationConfig.ContainsKey(dr["sParamName"].ToString().Trim()))
                     {
@@ -150,9 +150,9 @@ namespace eBuzz.Common
                 }
 
                 //get the message config params 
-                DataSet completeSet1 = database.ExecuteDataSet("stp_GetMsgConfigParams");
+                DataSet dsMsgConfigParams = database.ExecuteDataSet("stp_GetMsgConfigParams");
 
-                foreach (DataRow dr in completeSet1.Tables[0].Rows)
+                foreach (DataRow dr in dsMsgConfigParams.Tables[0].Rows)
                 {
                     if (!dApplicationConfig.ContainsKey(dr["sParamName"].ToString().Trim()))
                     {
@@ -350,8 +350,8 @@ namespace eBuzz.Common
             try
             {
                 Database database = DatabaseFactory.CreateDatabase(WEBADMIN_CONN_STRING, true);
-                DataSet completeSet0 = database.ExecuteDataSet("stp_MUGetEbuzzAutoStartValue");
-                START_EBUZZ = Convert.ToBoolean(Convert.ToInt32(completeSet0.Tables[0].Rows[0]["sParamValue"]));
+                DataSet dsAutoStartValue = database.ExecuteDataSet("stp_MUGetEbuzzAutoStartValue");
+                START_EBUZZ = Convert.ToBoolean(Convert.ToInt32(dsAutoStartValue.Tables[0].Rows[0]["sParamValue"]));
             }
             catch (Exception ex)
             {

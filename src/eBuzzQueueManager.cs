@@ -272,14 +272,14 @@ namespace eBuzz.Common
 		/// </summary>
 		public static bool RemoveQueue(string QueueName)
 		{
-			IeBuzzQueue oeSMSQueue;
+			IeBuzzQueue oeBuzzQueue;
 			bool retVal = false;
 			if (queueList.ContainsKey(QueueName))
 			{
-				retVal = queueList.TryRemove(QueueName, out oeSMSQueue);
+				retVal = queueList.TryRemove(QueueName, out oeBuzzQueue);
 			}
 			
-			oeSMSQueue = null;
+			oeBuzzQueue = null;
 			return retVal;
 		}
 
