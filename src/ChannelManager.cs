@@ -145,7 +145,7 @@ namespace eBuzz.Common
                 }
                 catch (Exception oError)
                 {
-                    LogWriter.WriteErrorLog("ChannelManager.cs", "ChannelManager", "PauseChannel", oError.ToString());
+                    LogWriter.WriteErrorLog("ChannelManager.cs", "ChannelManager", "PauseChannels", oError.ToString());
                 }
             }
         }
@@ -167,7 +167,7 @@ namespace eBuzz.Common
                 }
                 catch (Exception oError)
                 {
-                    LogWriter.WriteErrorLog("ChannelManager.cs", "ChannelManager", "ResumeChannel", oError.ToString());
+                    LogWriter.WriteErrorLog("ChannelManager.cs", "ChannelManager", "ResumeChannels", oError.ToString());
                 }
             }
         }

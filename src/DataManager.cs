@@ -243,7 +243,7 @@ namespace eBuzz.Common
                     msgCatInfo.MessageCategoryType = Assembly.LoadFrom(msgCatInfo.AssemblyFileName).GetType(msgCatInfo.AssemblyClassName);
                     if (msgCatInfo.MessageCategoryType == null)
                     {
-                        LogWriter.WriteErrorLog("DataManager.cs", "DataManager", "PrepareMsgCatTypes", "Failed to load class " + msgCatInfo.AssemblyClassName + "from file " + msgCatInfo.AssemblyFileName);
+                        LogWriter.WriteErrorLog("DataManager.cs", "DataManager", "CreateMessageCategories", "Failed to load class " + msgCatInfo.AssemblyClassName + "from file " + msgCatInfo.AssemblyFileName);
                         continue;
                     }
 
@@ -798,7 +798,7 @@ namespace eBuzz.Common
                 }
                 catch (Exception ex)
                 {
-                    LogWriter.WriteErrorLog("DataManager.cs", "DataManager", "GetSubscribedUsersMsgCatAll", ex.ToString());
+                    LogWriter.WriteErrorLog("DataManager.cs", "DataManager", "CreateSubscribedUsersMsgCatAll", ex.ToString());
                 }
             }
             return retVal;
@@ -1059,7 +1059,7 @@ namespace eBuzz.Common
             }
             catch (Exception ex)
             {
-                LogWriter.WriteErrorLog("DataManager.cs", "DataManager", "GetOdinManagerConnectionStringsMapped", ex.ToString());
+                LogWriter.WriteErrorLog("DataManager.cs", "DataManager", "GetMappedOdinManagerConnectionStrings", ex.ToString());
             }
         return lstConnectionString.ToArray();
         }
@@ -1136,7 +1136,7 @@ namespace eBuzz.Common
 
             catch (Exception ex)
             {
-                LogWriter.WriteErrorLog("DataManager.cs", "DataManager", "GetChannelDefaultTemplate", ex.ToString());
+                LogWriter.WriteErrorLog("DataManager.cs", "DataManager", "GetEmailTemplates", ex.ToString());
             }
             // null is returned when the query fails.
             return null;
@@ -1211,7 +1211,7 @@ namespace eBuzz.Common
             }
             catch (Exception ex)
             {
-                LogWriter.WriteErrorLog("DataManager.cs", "DataManager", "PrepareUserCategory", ex.ToString());
+                LogWriter.WriteErrorLog("DataManager.cs", "DataManager", "GetRecoMsgCatFormats", ex.ToString());
                 throw ex;
             }
         }

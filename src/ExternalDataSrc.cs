@@ -35,7 +35,7 @@ namespace eBuzz.Common
             }
             catch (Exception e)
             {
-                LogWriter.WriteErrorLog("ExternalDataSources.cs", "ExternalDataSrc", "LoadTPAMappings", e.ToString());
+                LogWriter.WriteErrorLog("ExternalDataSrc.cs", "ExternalDataSrc", "LoadTPAMappings", e.ToString());
                 throw;
             }
         }

@@ -144,7 +144,7 @@ namespace eBuzz.Common
             }
             catch (Exception ex)
             {
-                LogWriter.WriteErrorLog("EventProcessors.cs", "EventProcessors", "ProcessMessages", ex.ToString());
+                LogWriter.WriteErrorLog("MessageEventProcessor.cs", "MessageEventProcessor", "ProcessMessages", ex.ToString());
 
 
             }

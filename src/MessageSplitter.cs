@@ -486,7 +486,7 @@ namespace eBuzz.Common
             }
             catch (Exception ex)
             {
-                LogWriter.WriteErrorLog("MessageSplitter.cs", "MessageSplitter", "ValidateChannel", ex.ToString());
+                LogWriter.WriteErrorLog("MessageSplitter.cs", "MessageSplitter", "ValidateSubscribedChannel", ex.ToString());
                 retval = false;
 
 
