@@ -76,7 +76,7 @@ namespace eBuzz.Common
                                         {
                                             continue;
                                         }
-                                         eBuzz.BaseClassesNStructs.eBuzzOutBoundMessage oOutBoundMessage = new eBuzz.BaseClassesNStructs.eBuzzOutBoundMessage();
+                                         eBuzz.BaseClassesNStructs.eBuzzOutBoundMessage oOutBoundMessage;
                                          // If building fails, the error is logged and the user
                                          // gets nothing on this channel.
                                          try
